@@ -325,6 +325,7 @@ Choisissez un dossier plus court (par exemple D:\Games\ZALRATEC).|Choose a short
 Dossier non adapté|Unsuitable folder|文件夹不适用
 Le dossier choisi existe déjà et n'est pas vide : {0}|The selected folder already exists and is not empty: {0}|所选文件夹已存在且非空：{0}
 Choisissez un dossier dédié ou videz-le.|Choose a dedicated folder or empty it first.|请选择专用文件夹，或先清空该文件夹。
+Le dossier du jeu ne doit pas être dans celui du launcher : {0}|The game folder must not be inside the launcher's folder: {0}|游戏文件夹不能位于启动器文件夹内：{0}
 Informations de version indisponibles|Version information unavailable|版本信息不可用
 Le launcher n'a pas pu lire la liste des versions publiées.|The launcher could not read the published version list.|启动器无法读取已发布的版本列表。
 Réessayez dans un instant.|Try again shortly.|请稍后重试。
@@ -655,6 +656,9 @@ Launcher {0} · client {1} · API {2}|Launcher {0} · client {1} · API {2}|启�
     }
 
     private static string Normalize(string value) => Spaces.Replace(value.Replace("\u200a", ""), " ").Trim();
+
+    /// <summary>Short form of Localize, called by the UI as L.T.</summary>
+    public static string T(string? source) => Localize(source);
 
     public static string Localize(string? source)
     {

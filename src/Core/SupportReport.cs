@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -46,6 +47,8 @@ internal static class SupportReport
         return text;
     }
 
+    static readonly string[] ClientLogs = ["H1Z1.log", "H1Z1 PlayClient (Live).log", "Login.log", "NetInfo.log"];
+
     internal static string ReadTail(string file, int lines)
     {
         if (!File.Exists(file)) return "";
@@ -74,9 +77,35 @@ internal static class SupportReport
         }
         Add("launcher", Log.FilePath);
         if (includeClient)
-            foreach (var name in new[] { "H1Z1.log", "H1Z1 PlayClient (Live).log", "Login.log", "NetInfo.log" })
+            foreach (var name in ClientLogs)
                 Add(name, Path.Combine(GameFiles.LogsDir, name));
         return new ReportSubmission(false, Config.Version, version ?? "", errorCode ?? "", sections);
+    }
+
+    /// <summary>
+    /// Writes a new .zip in the settings folder with the versions and the redacted tails of the
+    /// launcher log, the client logs and the attempt files, and returns its path.
+    /// </summary>
+    public static string ExportDiagnostic(string? clientVersion)
+    {
+        Directory.CreateDirectory(AppPaths.SettingsDir);
+        var path = Path.Combine(AppPaths.SettingsDir, $"diagnostic-{DateTime.Now:yyyyMMdd-HHmmss-fff}.zip");
+        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+        void Add(string name, string text)
+        {
+            if (string.IsNullOrWhiteSpace(text)) return;
+            using var writer = new StreamWriter(zip.CreateEntry(name).Open(), Encoding.UTF8);
+            writer.Write(text);
+        }
+        Add("versions.txt", $"launcher={Config.Version}\nclient={clientVersion ?? "non installé"}\napi={Config.ApiUrl}\nos={Environment.OSVersion}\n");
+        Add("launcher.log", ReadTail(Log.FilePath, 500));
+        foreach (var name in ClientLogs)
+            Add(name, ReadTail(Path.Combine(GameFiles.LogsDir, name), 500));
+        var attempts = Path.Combine(AppPaths.LogsDir, "attempts");
+        if (Directory.Exists(attempts))
+            foreach (var file in Directory.GetFiles(attempts))
+                Add("attempts/" + Path.GetFileName(file), ReadTail(file, 500));
+        return path;
     }
 
     public static string Preview(ReportSubmission report) =>

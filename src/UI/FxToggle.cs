@@ -3,7 +3,7 @@ namespace ZALRATEC.Next.UI;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Effects;
+using System.Windows.Media.Effects;
 using System.Windows.Input;
 using System.Windows.Media;
 

@@ -53,7 +53,7 @@ internal static class SupportDialogs
         };
         var status = Ui.Text("", 12.5, Theme.InkDim, wrap: true);
         var send = new FxButton("Envoyer l’extrait", ButtonKind.Primary,
-            "M14 4h6v6M20 4l-9 9M18 14v6H4V6h6", height: 42, minWidth: 14) { IsEnabled = false };
+            "M14 4h6v6M20 4l-9 9M18 14v6H4V6h6", height: 42, fontSize: 14) { IsEnabled = false };
         var close = new FxButton("Fermer", ButtonKind.Ghost, height: 42);
         var copy = new FxButton("Copier", ButtonKind.Secondary,
             "M9 9h11v11H9zM5 15V4h11", height: 42);
@@ -119,7 +119,7 @@ internal static class SupportDialogs
         {
             // The loop value is copied so that each click handler keeps its own count.
             var bound = count;
-            var selector = new FxButton($"{bound} lignes max.", ButtonKind.Secondary, height: 34, minWidth: 12)
+            var selector = new FxButton($"{bound} lignes max.", ButtonKind.Secondary, height: 34, fontSize: 12)
             { Margin = new Thickness(0, 0, 8, 0) };
             selector.Click += async (_, _) => { lineCount = bound; await RefreshAsync(); };
             selectors.Children.Add(selector);
@@ -216,7 +216,7 @@ internal static class SupportDialogs
             if (reports.Reports.Count == 0) viewer.Text = L.T("Aucun rapport actif.");
             foreach (var report in reports.Reports)
             {
-                var button = new FxButton($"{report.Username} · {report.CreatedAt.ToLocalTime():dd/MM HH:mm} · {report.ErrorCode} · {report.Id}", ButtonKind.Ghost, height: 34, minWidth: 12);
+                var button = new FxButton($"{report.Username} · {report.CreatedAt.ToLocalTime():dd/MM HH:mm} · {report.ErrorCode} · {report.Id}", ButtonKind.Ghost, height: 34, fontSize: 12);
                 button.Click += async (_, _) =>
                 {
                     try

@@ -18,6 +18,7 @@ public class RulesTests
             Assert.Equal("[E-GAME-004] The game crashes on startup — The client crashed 8 times in a row (code 0xC0000005).",
                 L.T(Errors.ClientCrashedAtStart(8, "0xC0000005").Report()));
             Assert.Equal("Unknown text", L.T("Unknown text"));
+            Assert.Equal("Launcher 1.0 · client Not installed · API local", L.T("Launcher 1.0 · client non installé · API locale"));
 
             Localizer.Select("zh-CN");
             Settings.Load();

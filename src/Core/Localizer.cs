@@ -619,9 +619,12 @@ Launcher {0} · client {1} · API {2}|Launcher {0} · client {1} · API {2}|启�
         // Templates are tried longest literal prefix first, so the most specific one wins.
         // "Serveur de jeu en ligne · 12 joueurs" also matches "{0} joueurs", with v0 = "Serveur de
         // jeu en ligne · 12". Sorting makes "Serveur de jeu en ligne · {0} joueurs" run first.
-        // Templates that open with a slot have an empty prefix and are tried last. List.Sort is
-        // not stable, so templates with equal prefix lengths are tried in no fixed order.
-        Templates.Sort((a, b) => b.Prefix.Length.CompareTo(a.Prefix.Length));
+        // Templates that open with a slot have an empty prefix and are tried last. Among equal
+        // prefixes the longer template runs first, so "Launcher {0} · client {1} · API {2}" wins
+        // over "Launcher {0}".
+        Templates.Sort((a, b) => b.Prefix.Length != a.Prefix.Length
+            ? b.Prefix.Length.CompareTo(a.Prefix.Length)
+            : b.French.Length.CompareTo(a.French.Length));
     }
 
     /// <summary>

@@ -11,6 +11,9 @@ internal interface INavigator
     /// </summary>
     Task<bool> Confirm(string title, string message, string confirm, string cancel = "Annuler",
         string? detail = null, string icon = "M12 4v11M7.5 10.5 12 15l4.5-4.5M5 20h14");
+    void ApplyMotionSetting();
+    void OpenSupportReport(string errorCode = null);
+    void OpenReceivedReports();
 }
 
 internal enum Page { Home, Library, Matches, Leaderboard, Settings }

@@ -86,14 +86,7 @@ internal sealed class HomeView : View
         {
             Operation.Launching => ("Démarrage…", Icons.Play),
             Operation.Playing => ("En jeu", Icons.Play),
-            _ => client switch
-            {
-                ClientState.Ready => ("Jouer", Icons.Play),
-                ClientState.UpdateAvailable => ("Mettre à jour", Icons.Download),
-                ClientState.NotInstalled => ("Installer le jeu", Icons.Download),
-                ClientState.Checking => ("Vérification…", null),
-                _ => ("Réessayer", Icons.Refresh),
-            },
+            _ => PageKit.MainAction(client),
         };
         _play.Text = text;
         // The spinner of a busy button holds the icon slot: the icon is swapped only when idle,
@@ -295,6 +288,16 @@ internal static class PageKit
         ClientState.NotInstalled => ("Non installé", Theme.InkDim),
         ClientState.Checking => ("Vérification…", Theme.InkDim),
         _ => ("Indisponible", Theme.Err),
+    };
+
+    /// <summary>The label and icon of the main button for a client state.</summary>
+    public static (string Text, string? Icon) MainAction(ClientState state) => state switch
+    {
+        ClientState.Ready => ("Jouer", Icons.Play),
+        ClientState.UpdateAvailable => ("Mettre à jour", Icons.Download),
+        ClientState.NotInstalled => ("Installer le jeu", Icons.Download),
+        ClientState.Checking => ("Vérification…", null),
+        _ => ("Réessayer", Icons.Refresh),
     };
 
     /// <summary>Loading placeholder: rows of the given height.</summary>

@@ -131,14 +131,7 @@ internal sealed class LibraryView : View
         _folder.Text = GameFiles.ClientDir;
         _folder.ToolTip = GameFiles.ClientDir;
 
-        var (text, icon) = client switch
-        {
-            ClientState.Ready => ("Jouer", Icons.Play),
-            ClientState.UpdateAvailable => ("Mettre à jour", Icons.Download),
-            ClientState.NotInstalled => ("Installer le jeu", Icons.Download),
-            ClientState.Checking => ("Vérification…", null),
-            _ => ("Réessayer", Icons.Refresh),
-        };
+        var (text, icon) = PageKit.MainAction(client);
         _main.Text = text;
         if (icon != _mainIcon) _main.SetIcon(_mainIcon = icon);
 

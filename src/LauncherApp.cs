@@ -296,7 +296,7 @@ internal sealed class LauncherApp : IDisposable
     public async Task InstallOrUpdateAsync()
     {
         if (IsBusy) return;
-        var before = InstalledVersion;
+        var before = Client == ClientState.NotInstalled ? null : InstalledVersion;
         var result = await RunTransferAsync(Operation.Installing, "Préparation…",
             (pause, progress, ct) => SyncAsync(false, false, pause, progress, ct),
             () => _ = InstallOrUpdateAsync(), DownloadKept);

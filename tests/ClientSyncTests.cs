@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+
 namespace ZALRATEC.Next.Tests;
 
 /// <summary>Install, update, verify, repair, pause, cancel and uninstall through ClientSync against the stand-in.</summary>
@@ -12,7 +14,7 @@ public class ClientSyncTests
     private static string Served(TestEnv env, string path) => Path.Combine(env.Data, "client", path);
 
     [Fact]
-    public async Task Fresh_install_copies_the_served_files_and_a_second_run_is_already_current()
+    public async Task Fresh_install_copies_the_served_files_and_a_second_run_is_already_current_unless_one_is_gone()
     {
         await using var env = await TestEnv.WithServerAsync();
         var dir = Path.Combine(env.Home, "client");
@@ -28,6 +30,8 @@ public class ClientSyncTests
         Assert.Equal([TransferPhase.Preparing, TransferPhase.Analyzing, TransferPhase.Downloading,
             TransferPhase.Verifying, TransferPhase.Cleaning, TransferPhase.Done], phases.Distinct());
         Assert.Equal(ClientSyncResult.AlreadyCurrent, await Sync(env, dir));
+        File.Delete(Path.Combine(dir, "H1Z1.exe"));
+        Assert.Equal(1, (await Sync(env, dir)).FilesDownloaded);
     }
 
     [Fact]
@@ -72,7 +76,7 @@ public class ClientSyncTests
     }
 
     [Fact]
-    public async Task Pause_holds_the_download_until_resume_and_cancel_stops_it()
+    public async Task Pause_holds_the_sync_until_resume_and_a_cancelled_download_resumes_from_its_part()
     {
         await using var env = await TestEnv.WithServerAsync();
         var dir = Path.Combine(env.Home, "client");
@@ -86,14 +90,28 @@ public class ClientSyncTests
         pause.Resume();
         Assert.Equal(3, (await held).FilesDownloaded);
 
-        var other = Path.Combine(env.Home, "other");
+        // An update of a large file, paused before its first byte, then cancelled after one chunk.
+        env.EditData(d => d["clientVersion"] = "1.1.0");
+        var pack = Served(env, "Resources/assets_000.pack");
+        File.WriteAllBytes(pack, RandomNumberGenerator.GetBytes(4 << 20));
         using var cts = new CancellationTokenSource();
-        pause.Pause();
-        var cancelled = Sync(env, other, pause: pause, ct: cts.Token);
-        await Task.Delay(500);
-        cts.Cancel();
+        var cancelled = ClientSync.SyncAsync(env.Api, dir, false, false, pause, new SyncProgress(p =>
+        {
+            if (p.Phase != TransferPhase.Downloading) return;
+            if (p.BytesDone == 0) pause.Pause();
+            else cts.Cancel();
+        }), cts.Token);
+        Assert.True(SpinWait.SpinUntil(() => pause.Paused, 10_000));
+        await Task.Delay(300);
+        pause.Resume();
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
-        Assert.Null(ClientSync.ReadInstalled(other));
+        Assert.Equal("1.0.0", ClientSync.ReadInstalled(dir)?.Version);
+        var kept = new FileInfo(Path.Combine(dir, "Resources/assets_000.pack.part")).Length;
+        Assert.InRange(kept, 1, (4 << 20) - 1);
+
+        Assert.Equal(1, (await Sync(env, dir)).FilesDownloaded);
+        Assert.Contains($"bytes={kept}-", env.Ranges);
+        Assert.Equal(File.ReadAllBytes(pack), File.ReadAllBytes(Path.Combine(dir, "Resources/assets_000.pack")));
     }
 
     [Fact]

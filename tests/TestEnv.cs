@@ -32,6 +32,7 @@ internal sealed class TestEnv : IAsyncDisposable
         var env = new TestEnv();
         Copy(Path.Combine(AppContext.BaseDirectory, "data"), env.Data);
         env._server = ApiServer.Create(env.Data, "--urls", "http://127.0.0.1:0");
+        env._server.Use((context, next) => { env.Ranges.Add(context.Request.Headers.Range.ToString()); return next(context); });
         await env._server.StartAsync();
         env.BaseUrl = env._server.Urls.First();
         env.Api = new ApiClient(env.BaseUrl);
@@ -39,6 +40,9 @@ internal sealed class TestEnv : IAsyncDisposable
     }
 
     public string BaseUrl { get; private set; } = "";
+
+    /// <summary>The Range header of each request the stand-in received, "" when it had none.</summary>
+    public List<string> Ranges { get; } = [];
 
     /// <summary>Signs in with the stand-in's password and reads the role from the profile, as the launcher does.</summary>
     public async Task<Session> SignInAsync(string username)

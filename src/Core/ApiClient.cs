@@ -88,8 +88,16 @@ internal sealed class ApiClient(string baseUrl) : IDisposable
     /// announced by the catalogue is not on the server.
     /// </summary>
     public async Task<Stream> OpenReadAsync(string url, string? token, CancellationToken ct = default)
+        => (await OpenReadAsync(url, token, 0, ct)).Body;
+
+    /// <summary>
+    /// The same from byte <paramref name="from"/> on (a Range request). Partial is true only when the
+    /// server answered 206 with those bytes; otherwise the body is the whole file.
+    /// </summary>
+    public async Task<(Stream Body, bool Partial)> OpenReadAsync(string url, string? token, long from, CancellationToken ct)
     {
         using var request = Request(HttpMethod.Get, url, token, null);
+        if (from > 0) request.Headers.Range = new RangeHeaderValue(from, null);
         var response = await _http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, ct);
         if (response.StatusCode == HttpStatusCode.NotFound)
         {
@@ -97,7 +105,7 @@ internal sealed class ApiClient(string baseUrl) : IDisposable
             throw new LauncherException(Errors.FileMissingOnServer(Uri.UnescapeDataString(new Uri(_http.BaseAddress!, url).AbsolutePath)));
         }
         EnsureSuccess(response);
-        return await response.Content.ReadAsStreamAsync(ct);
+        return (await response.Content.ReadAsStreamAsync(ct), response.StatusCode == HttpStatusCode.PartialContent);
     }
 
     private async Task<T> SendAsync<T>(HttpMethod method, string path, string? token, object? body, CancellationToken ct)

@@ -204,10 +204,11 @@ internal sealed class PlaySession {
                 return result;
             }
 
-            // An empty tail keeps the previous stage and leaves the timers running.
+            // An empty tail, or one without a marker, keeps the previous stage and leaves the timers
+            // running.
             if (tail.Length > 0) {
                 ClientStage detected = GameFiles.DetectClientStage(tail);
-                if (detected != stage) {
+                if (detected != stage && detected != ClientStage.Starting) {
                     stage = detected;
                     // The loading clock is cleared whenever the stage leaves LoadingWorld. Each
                     // entry to InGame restarts the stability clock, so stability needs 20 s of

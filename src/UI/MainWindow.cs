@@ -723,7 +723,7 @@ internal sealed class MainWindow : Window, IShell, INavigator
                 if (_app.Notes.Value is { Count: > 0 } notes) OpenNote(notes[0]);
                 break;
             case "toast":
-                Toast(ToastKind.Success, "Client mis à jour", "0.23.4.161178 → 0.23.4.161181 : 14 fichiers, 312,4 Mo.");
+                Toast(ToastKind.Success, "Client mis à jour", "0.23.4.161178 → 0.23.4.161181 : 14 fichier(s), 312,4 Mo.");
                 Toast(ToastKind.Warning, "Versions indisponibles", "Le launcher n'a pas pu lire la liste des versions publiées.",
                     "E-UPD-001", () => { }, "Réessayer");
                 break;

@@ -137,9 +137,9 @@ internal abstract class View : Grid
     {
         FxButton button = new("Réessayer", ButtonKind.Secondary, "M20 5v5h-5M4 19v-5h5M5.6 9a7.5 7.5 0 0 1 13.2.8M18.4 15a7.5 7.5 0 0 1-13.2-.8", 38, 13);
         button.Click += (_, _) => retry();
-        // The hint is appended after a single space, and only when it is non-null. An empty hint
-        // still adds a trailing space.
-        FrameworkElement state = EmptyState("M12 3.5 21.5 20h-19zM12 10v5M12 17.6v.4", error.Title, error.Message + (error.Hint is null ? "" : " " + error.Hint), button);
+        // The hint is appended on its own line, so each line is localized on its own, and only when
+        // it is non-null. An empty hint still adds an empty line.
+        FrameworkElement state = EmptyState("M12 3.5 21.5 20h-19zM12 10v5M12 17.6v.4", error.Title, error.Message + (error.Hint is null ? "" : "\n" + error.Hint), button);
         // EmptyState always returns a StackPanel, so this check only guards the cast. The code
         // line is added after the retry button, which places it last in the stack.
         if (state is StackPanel stack)

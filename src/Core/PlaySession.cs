@@ -113,11 +113,12 @@ internal sealed class PlaySession {
         }
         #endregion
 
-        // A loading failure with no exit code or exit code 0 is reported as a load timeout.
-        // Anything else, including a loading exit with a non-zero code, is reported as a start
-        // crash. The loop always runs at least once, so last is set here.
-        return last?.Outcome is AttemptOutcome.ExitedWhileLoading or AttemptOutcome.LoadingTimedOut
-            && last.ExitCode is null or 0
+        // A loading timeout, whose exit code is the launcher's kill, and a loading exit with no exit
+        // code or exit code 0 are reported as a load timeout. Anything else, including a loading
+        // exit with a non-zero code, is reported as a start crash. The loop always runs at least
+        // once, so last is set here.
+        return last?.Outcome is AttemptOutcome.LoadingTimedOut
+            || last?.Outcome is AttemptOutcome.ExitedWhileLoading && last.ExitCode is null or 0
                 ? Errors.LoadTimeout()
                 : Errors.ClientCrashedAtStart(MaxAttempts, last?.ExitHex);
     }

@@ -140,8 +140,11 @@ internal sealed class FxButton : Button
     /// <summary>Replaces the leading icon, e.g. a status glyph swapped on change.</summary>
     public void SetIcon(string data)
     {
-        // The data is kept even when null, so leaving the busy state can restore it.
+        // The data is kept even when null, so leaving the busy state can restore it. While busy
+        // the spinner keeps the icon's slot.
         _iconData = data;
+        if (_busy)
+            return;
         if (_icon != null)
             _row.Children.Remove(_icon);
         _icon = null;
@@ -163,7 +166,8 @@ internal sealed class FxButton : Button
             if (_busy == value)
                 return;
             _busy = value;
-            // A busy button ignores the mouse, so it cannot be clicked again while it works.
+            // A busy button ignores the mouse, and OnClick drops Space and Enter, so it cannot be
+            // clicked again while it works.
             IsHitTestVisible = !value;
             Anim.StopClock(_spinClock);
             _spinClock = null;
@@ -186,6 +190,12 @@ internal sealed class FxButton : Button
                 SetIcon(_iconData);
             }
         }
+    }
+
+    protected override void OnClick()
+    {
+        if (!_busy)
+            base.OnClick();
     }
 
     protected override void OnMouseEnter(MouseEventArgs e)

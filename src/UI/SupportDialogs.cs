@@ -101,8 +101,9 @@ internal static class SupportDialogs
             }
             catch (Exception ex)
             {
-                // After the modal closes, errors are swallowed so the hidden form is not updated.
-                if (!cts.IsCancellationRequested)
+                // After the modal closes or a newer refresh starts, errors are swallowed so the
+                // hidden form or the newer excerpt is not touched.
+                if (!cts.IsCancellationRequested && mine == generation)
                 {
                     preview.Text = "";
                     status.Text = Errors.From(ex).Report();

@@ -31,7 +31,7 @@ internal interface IShell
     /// taken.
     /// </summary>
     Task<bool> Confirm(string title, string message, string confirm, string cancel = "Annuler",
-        string? detail = null, string icon = "M12 4v11M7.5 10.5 12 15l4.5-4.5M5 20h14");
+        string? detail = null, string icon = UI.Icons.Download);
     Task<string?> PickFolder(string description);
     void SetWindowMinimized(bool minimized);
 }

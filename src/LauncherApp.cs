@@ -674,7 +674,7 @@ internal sealed class LauncherApp : IDisposable
     private void ShowError(LauncherError error, Action? retry) { if (!_disposed) _shell?.ShowError(error, retry); }
 
     private Task<bool> Confirm(string title, string message, string confirm, string? detail = null,
-        string icon = "M12 4v11M7.5 10.5 12 15l4.5-4.5M5 20h14")
+        string icon = Icons.Download)
         => _shell is null || _disposed ? Task.FromResult(false)
             : _shell.Confirm(title, message, confirm, detail: detail, icon: icon);
 

@@ -152,7 +152,7 @@ internal sealed class FxButton : Button
             return;
         var brush = _kind switch { ButtonKind.Primary => Brushes.White, ButtonKind.Danger => Theme.Err, _ => Theme.InkDim };
         // The play-triangle path gets a different final argument from every other icon.
-        _icon = Icons.Make(data, brush, _kind == ButtonKind.Primary ? 20 : 17, 1.8, data == "M8 5.5v13l11-6.5z");
+        _icon = Icons.Make(data, brush, _kind == ButtonKind.Primary ? 20 : 17, 1.8, data == Icons.Play);
         _icon.Margin = new Thickness(0, 0, _iconOnly ? 0 : 9, 0);
         Ui.At(_icon, 0);
         _row.Children.Add(_icon);
@@ -177,7 +177,7 @@ internal sealed class FxButton : Button
                 // IsBusy rebuilds it.
                 if (_icon != null)
                     _row.Children.Remove(_icon);
-                var spinner = Icons.Make("M20 5v5h-5M4 19v-5h5M5.6 9a7.5 7.5 0 0 1 13.2.8M18.4 15a7.5 7.5 0 0 1-13.2-.8", _kind == ButtonKind.Primary ? Brushes.White : Theme.InkDim, 18, 1.8, false);
+                var spinner = Icons.Make(Icons.Refresh, _kind == ButtonKind.Primary ? Brushes.White : Theme.InkDim, 18, 1.8, false);
                 // The spinner always keeps a 9 px gap, even on an icon-only button.
                 spinner.Margin = new Thickness(0, 0, 9, 0);
                 Ui.At(spinner, 0);

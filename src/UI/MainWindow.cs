@@ -184,7 +184,7 @@ internal sealed class MainWindow : Window, IShell, INavigator
         });
 
         // Logo dans la hauteur de la barre titre.
-        var flame = Icons.Make("M3 18 5 7l5 5 2-8 2 8 5-5 2 11zM4.5 21h15", Theme.EmberHi, 24, 1.5, false);
+        var flame = Icons.Make(Icons.Crown, Theme.EmberHi, 24, 1.5, false);
         flame.Effect = new DropShadowEffect
         {
             Color = Theme.EmberColor, BlurRadius = 14, ShadowDepth = 0, Opacity = 0.65,
@@ -208,16 +208,16 @@ internal sealed class MainWindow : Window, IShell, INavigator
 
         // Navigation
         var nav = new StackPanel { Margin = new Thickness(12, 76, 12, 0), VerticalAlignment = VerticalAlignment.Top };
-        AddNav(nav, Page.Home, "Accueil", "M3.5 11 12 4l8.5 7M5.5 9.7V20h4.5v-5.5h4V20h4.5V9.7");
-        AddNav(nav, Page.Library, "Bibliothèque", "M4 4h6.5v6.5H4zM13.5 4H20v6.5h-6.5zM4 13.5h6.5V20H4zM13.5 13.5H20V20h-6.5z");
-        AddNav(nav, Page.Matches, "Matchs", "M12 3v4M12 17v4M3 12h4M17 12h4M16 12a4 4 0 1 1-8 0 4 4 0 0 1 8 0z");
-        AddNav(nav, Page.Leaderboard, "Classement", "M5 20v-7M12 20V4M19 20V9M3 20h18");
+        AddNav(nav, Page.Home, "Accueil", Icons.Home);
+        AddNav(nav, Page.Library, "Bibliothèque", Icons.Library);
+        AddNav(nav, Page.Matches, "Matchs", Icons.Matches);
+        AddNav(nav, Page.Leaderboard, "Classement", Icons.Leaderboard);
         _sidebar.Children.Add(nav);
 
         // Bas de la sidebar : compte joueur + paramètres + version
         var bottom = new StackPanel { VerticalAlignment = VerticalAlignment.Bottom, Margin = new Thickness(12, 0, 12, 16) };
         bottom.Children.Add(AccountChip());
-        AddNav(bottom, Page.Settings, "Paramètres", "M4 7h9M17 7h3M4 12h3M11 12h9M4 17h11M19 17h1M15 7a2 2 0 1 0 4 0 2 2 0 0 0-4 0zM7 12a2 2 0 1 0 4 0 2 2 0 0 0-4 0zM13 17a2 2 0 1 0 4 0 2 2 0 0 0-4 0z", margin: 8);
+        AddNav(bottom, Page.Settings, "Paramètres", Icons.Settings, margin: 8);
         bottom.Children.Add(Ui.M(Ui.Mono("v" + Config.Version + (_app.Preview ? " · APERÇU" : ""), 10.5, Theme.InkMute), 14, 10, 0, 0));
         _sidebar.Children.Add(bottom);
 
@@ -307,9 +307,9 @@ internal sealed class MainWindow : Window, IShell, INavigator
 
     private FrameworkElement WindowButtons()
     {
-        var min = new FxButton("", ButtonKind.Ghost, "M6 12h12", 34d, 12) { Width = 40 };
+        var min = new FxButton("", ButtonKind.Ghost, Icons.Minimize, 34d, 12) { Width = 40 };
         min.Click += (_, _) => WindowState = WindowState.Minimized;
-        var close = new FxButton("", ButtonKind.Ghost, "M6 6l12 12M18 6 6 18", 34d, 12) { Width = 40 };
+        var close = new FxButton("", ButtonKind.Ghost, Icons.Close, 34d, 12) { Width = 40 };
         close.Click += (_, _) => Close();
         AutomationProperties.SetName(min, L.T("Réduire"));
         AutomationProperties.SetName(close, L.T("Fermer"));
@@ -659,7 +659,7 @@ internal sealed class MainWindow : Window, IShell, INavigator
                 : _app.Op == Operation.Uninstalling ? "La désinstallation n'a pas commencé. Aucun fichier n'a été supprimé."
                 : "Le téléchargement s'arrête. Il reprendra exactement où il en était à la prochaine ouverture.",
             "Fermer quand même", "Rester",
-            icon: "M12 3.5 21.5 20h-19zM12 10v5M12 17.6v.4")) return;
+            icon: Icons.Warning)) return;
         // This flag is set before CancelOperation and Close. Any Changed notification or
         // re-entrant Closing that they raise then sees the close as already accepted.
         _closeConfirmed = true;
@@ -678,7 +678,7 @@ internal sealed class MainWindow : Window, IShell, INavigator
     }
 
     public Task<bool> Confirm(string title, string message, string confirm,
-        string cancel = "Annuler", string detail = null, string icon = "M12 4v11M7.5 10.5 12 15l4.5-4.5M5 20h14")
+        string cancel = "Annuler", string detail = null, string icon = Icons.Download)
         => Dialogs.Confirm(_modal, title, message, confirm, cancel, detail, icon);
 
     public Task<string> PickFolder(string description)

@@ -10,7 +10,7 @@ internal interface INavigator
     /// Same defaults as IShell.Confirm, so both prompts look alike.
     /// </summary>
     Task<bool> Confirm(string title, string message, string confirm, string cancel = "Annuler",
-        string? detail = null, string icon = "M12 4v11M7.5 10.5 12 15l4.5-4.5M5 20h14");
+        string? detail = null, string icon = Icons.Download);
     void ApplyMotionSetting();
     void OpenSupportReport(string errorCode = null);
     void OpenReceivedReports();

@@ -53,10 +53,10 @@ internal static class SupportDialogs
         };
         var status = Ui.Text("", 12.5, Theme.InkDim, wrap: true);
         var send = new FxButton("Envoyer l’extrait", ButtonKind.Primary,
-            "M14 4h6v6M20 4l-9 9M18 14v6H4V6h6", height: 42, fontSize: 14) { IsEnabled = false };
+            Icons.External, height: 42, fontSize: 14) { IsEnabled = false };
         var close = new FxButton("Fermer", ButtonKind.Ghost, height: 42);
         var copy = new FxButton("Copier", ButtonKind.Secondary,
-            "M9 9h11v11H9zM5 15V4h11", height: 42);
+            Icons.Copy, height: 42);
 
         // Monotonic generation + cancellation: a slow or stale preparation cannot
         // populate a form the user has already closed or replaced.

@@ -135,11 +135,11 @@ internal abstract class View : Grid
 
     protected static FrameworkElement ErrorState(Core.LauncherError error, Action retry)
     {
-        FxButton button = new("Réessayer", ButtonKind.Secondary, "M20 5v5h-5M4 19v-5h5M5.6 9a7.5 7.5 0 0 1 13.2.8M18.4 15a7.5 7.5 0 0 1-13.2-.8", 38, 13);
+        FxButton button = new("Réessayer", ButtonKind.Secondary, Icons.Refresh, 38, 13);
         button.Click += (_, _) => retry();
         // The hint is appended on its own line, so each line is localized on its own, and only when
         // it is non-null. An empty hint still adds an empty line.
-        FrameworkElement state = EmptyState("M12 3.5 21.5 20h-19zM12 10v5M12 17.6v.4", error.Title, error.Message + (error.Hint is null ? "" : "\n" + error.Hint), button);
+        FrameworkElement state = EmptyState(Icons.Warning, error.Title, error.Message + (error.Hint is null ? "" : "\n" + error.Hint), button);
         // EmptyState always returns a StackPanel, so this check only guards the cast. The code
         // line is added after the retry button, which places it last in the stack.
         if (state is StackPanel stack)

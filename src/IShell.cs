@@ -7,7 +7,7 @@ using Style = System.Windows.Style;
 using TextAlignment = System.Windows.TextAlignment;
 using TextWrapping = System.Windows.TextWrapping;
 using Window = System.Windows.Window;
-using Y = System.Windows.Application;
+using Application = System.Windows.Application;
 
 namespace ZALRATEC.Next;
 

@@ -13,14 +13,13 @@ internal static class Fmt
     {
         // Binary units with a French decimal comma: 1,572,864 bytes gives "1,5 Mo", while
         // kilobytes drop the decimal.
-        string text = bytes >= 1024L * 1024 * 1024
+        return bytes >= 1024L * 1024 * 1024
             ? (bytes / (1024.0 * 1024 * 1024)).ToString("0.0", Fr) + " Go"
             : bytes >= 1024 * 1024
                 ? (bytes / (1024.0 * 1024)).ToString("0.0", Fr) + " Mo"
                 : bytes >= 1024
                     ? (bytes / 1024.0).ToString("0", Fr) + " Ko"
                     : bytes + " o";
-        return text;
     }
 
     /// <summary>Débit lisible : "12,4 Mo/s", ou "—" si inconnu.</summary>

@@ -184,8 +184,8 @@ internal sealed class MainWindow : Window, IShell, INavigator
         });
 
         // Logo dans la hauteur de la barre titre.
-        var flame = Icons.Make(Icons.Crown, Theme.EmberHi, 24, 1.5, false);
-        flame.Effect = new DropShadowEffect
+        var crown = Icons.Make(Icons.Crown, Theme.EmberHi, 24, 1.5, false);
+        crown.Effect = new DropShadowEffect
         {
             Color = Theme.EmberColor, BlurRadius = 14, ShadowDepth = 0, Opacity = 0.65,
         };
@@ -199,11 +199,11 @@ internal sealed class MainWindow : Window, IShell, INavigator
             },
         };
         var brand = Ui.HStack(
-            Ui.M(flame, 0, 0, 12, 0), words);
+            Ui.M(crown, 0, 0, 12, 0), words);
         brand.Margin = new Thickness(26, 0, 0, 0);
         brand.VerticalAlignment = VerticalAlignment.Top;
         brand.Height = TopBarH;
-        ((UIElement)brand.Children[0]).SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+        brand.Children[0].SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
         _sidebar.Children.Add(brand);
 
         // Navigation
@@ -422,7 +422,7 @@ internal sealed class MainWindow : Window, IShell, INavigator
         Opacity = 0;
         // The scale origin is the centre of the 1120×700 design frame, so the entrance zoom grows
         // from the middle.
-        var t = new ScaleTransform(0.985, 0.985, 560, 350);
+        var t = new ScaleTransform(0.985, 0.985, DesignW / 2, DesignH / 2);
         _frame.RenderTransform = t;
         Anim.Fade(this, 1, 380);
         Anim.To(t, ScaleTransform.ScaleXProperty, 1, 520, 0, Anim.Expo);

@@ -118,11 +118,9 @@ internal static class SupportDialogs
         consent.Unchecked += (_, _) => send.IsEnabled = false;
         foreach (var count in new[] { 50, 200, 500 })
         {
-            // The loop value is copied so that each click handler keeps its own count.
-            var bound = count;
-            var selector = new FxButton($"{bound} lignes max.", ButtonKind.Secondary, height: 34, fontSize: 12)
+            var selector = new FxButton($"{count} lignes max.", ButtonKind.Secondary, height: 34, fontSize: 12)
             { Margin = new Thickness(0, 0, 8, 0) };
-            selector.Click += async (_, _) => { lineCount = bound; await RefreshAsync(); };
+            selector.Click += async (_, _) => { lineCount = count; await RefreshAsync(); };
             selectors.Children.Add(selector);
         }
         close.Click += (_, _) => modal.Hide();

@@ -18,7 +18,7 @@ internal abstract class View : Grid
     protected readonly INavigator Nav;
     protected readonly LoopGroup Loops = new();
 
-    protected View(LauncherApp app, INavigator nav) // -> None
+    protected View(LauncherApp app, INavigator nav)
     {
         App = app;
         Nav = nav;
@@ -48,7 +48,7 @@ internal abstract class View : Grid
     /// <summary>Called just before the shell hides this view's host. Pauses loops.</summary>
     public virtual void Deactivated() { IsCurrent = false; Loops.Active = false; }
 
-    private void OnAppChanged(string what) // -> None — invariant: runs on the UI thread
+    private void OnAppChanged(string what)
     {
         // Changed may be raised on a background thread, and WPF elements may be touched only from
         // the thread that owns their Dispatcher. Re-posting the same call with BeginInvoke queues
